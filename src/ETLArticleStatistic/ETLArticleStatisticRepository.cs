@@ -1,0 +1,91 @@
+using GALREVAN.NewsMng.ExtendBusiness.Models.ETLArticleStatisticcs;
+using GALREVAN.NewsMng.ExtendDb;
+using GALREVAN.NewsMng.ExtendEntities.ETLArticleStatisticcsEntity;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+using System.Threading.Tasks;
+
+namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
+{
+    /// <summary>
+    /// Stores and reads computed monthly statistics rows through Entity Framework Core.
+    /// </summary>
+    public class ETLArticleStatisticRepository : IETLArticleStatisticRepository
+    {
+        private readonly NewsMngExtendDbContext _dataContext;
+
+        public ETLArticleStatisticRepository(NewsMngExtendDbContext dataContext)
+        {
+            _dataContext = dataContext;
+        }
+
+        /// <summary>
+        /// Throws when no stored row matches the filter, because FirstAsync is used rather than
+        /// FirstOrDefaultAsync.
+        /// </summary>
+        public async Task<ETLArticleStatisticcs> GetAsync(Guid applicationId, ETLArticleStatisticcsQueryModel queryModel)
+        {
+            return await BuildQuery(applicationId, queryModel).FirstAsync();
+        }
+
+        /// <summary>
+        /// Each row is saved on its own, so a failure part way through leaves the earlier months
+        /// already replaced.
+        /// </summary>
+        public async Task<List<ETLArticleStatisticcs>> SaveAsync(Guid applicationId, List<ETLArticleStatisticcs> eTLArticleStatisticcs)
+        {
+            foreach (var item in eTLArticleStatisticcs)
+            {
+                try
+                {
+                    // The match uses only Month and Year, so a row for another application,
+                    // category or type in that month is also removed.
+                    var check = await _dataContext.ETLArticleStatisticcs.FirstOrDefaultAsync(x => x.Month == item.Month && x.Year == item.Year);
+                    if (check != null)
+                    {
+                        _dataContext.ETLArticleStatisticcs.Remove(check);
+                    }
+                    await _dataContext.ETLArticleStatisticcs.AddAsync(item);
+                    // Saving per item lets the next iteration's lookup see the row added here.
+                    await _dataContext.SaveChangesAsync();
+
+                }
+                catch (Exception value)
+                {
+                    // Only the message is kept; the original exception type and stack trace are
+                    // lost.
+                    throw new ArgumentException($"{value.Message}");
+                }
+
+
+            }
+            return eTLArticleStatisticcs;
+        }
+
+        /// <summary>
+        /// Year and application are always filtered; month, type and category only narrow the query
+        /// when supplied.
+        /// </summary>
+        protected virtual IQueryable<ETLArticleStatisticcs> BuildQuery(Guid applicationId, ETLArticleStatisticcsQueryModel queryModel)
+        {
+            var query = _dataContext.ETLArticleStatisticcs.AsNoTracking().Where(x => x.Year == queryModel.Year && x.ApplicationId == applicationId);
+
+            // Zero stands for "every month of the year".
+            if (queryModel.Month != 0)
+            {
+                query = query.Where(x => x.Month == queryModel.Month);
+            }
+            if (!string.IsNullOrEmpty(queryModel.Type))
+            {
+                query = query.Where(x => x.ArticleType == queryModel.Type);
+            }
+            if (queryModel.CaTegoryId.HasValue)
+            {
+                query = query.Where(x => x.CategoryId == queryModel.CaTegoryId.Value);
+            }
+            return query;
+        }
+    }
+}

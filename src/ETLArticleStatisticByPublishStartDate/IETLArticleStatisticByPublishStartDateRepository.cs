@@ -1,0 +1,15 @@
+using GALREVAN.Framework.Common;
+using GALREVAN.NewsMng.ExtendBusiness.Models;
+using GALREVAN.NewsMng.ExtendEntities;
+
+namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
+{
+    /// <summary>
+    /// Storage for statistics by publish start date. Reads come back paged.
+    /// </summary>
+    public interface IETLArticleStatisticByPublishStartDateRepository
+    {
+        Task<Pagination<GALREVAN.NewsMng.ExtendEntities.ETLArticleStatisticByPublishStartDate>> GetAllAsync(Guid applicationId, ETLArticleStatisticByPublishStartDateQueryModel queryModel);
+        Task SaveAsync(Guid applicationId, ETLArticleStatisticByPublishStartDateRequestModel model);
+    }
+}
