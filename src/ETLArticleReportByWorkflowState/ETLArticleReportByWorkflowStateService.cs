@@ -20,8 +20,6 @@ using GALREVAN.NewsMng.ExtendEntities;
 using Microsoft.AspNetCore.Hosting;
 using Hangfire;
 using Syncfusion.XlsIO;
-using GALREVAN.Framework.DB.CURDs.Base;
-using GALREVAN.Framework.DB.DapperAX;
 using GALREVAN.NewsMng.ExtendDb;
 
 namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState

@@ -16,6 +16,7 @@ using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.NewsMng.Business;
 using GALREVAN.NewsMng.Business.Helpers;
 using GALREVAN.NewsMng.Business.Models;
+using GALREVAN.NewsMng.ExtendBusiness.ArticleExtend;
 using GALREVAN.NewsMng.ExtendBusiness.Models;
 using GALREVAN.NewsMng.ExtendDb;
 using GALREVAN.NewsMng.ExtendEntities;

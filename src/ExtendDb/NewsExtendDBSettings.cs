@@ -1,0 +1,10 @@
+namespace GALREVAN.NewsMng.ExtendDb
+{
+    /// <summary>
+    /// The "NewsExtendDBSettings" configuration section.
+    /// </summary>
+    public class NewsExtendDBSettings
+    {
+        public string ConnectionString { get; set; }
+    }
+}
