@@ -131,8 +131,13 @@ namespace GALREVAN.Framework.BackgroundProcesses.ImportExport
 
         public ExcelFileHandler(string path, FileMode mode)
         {
-            using var stream = new FileStream(path, mode, FileAccess.Read);
-            _workbook = new XLWorkbook(stream);
+            // ClosedXML reads the source again on save, so it gets a copy and the file is let go.
+            var copy = new MemoryStream();
+            using (var stream = new FileStream(path, mode, FileAccess.Read))
+            {
+                stream.CopyTo(copy);
+            }
+            _workbook = new XLWorkbook(copy);
         }
 
         public void DefaultConfigureExcel()

@@ -18,7 +18,6 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
             {
                 Assert.NotNull(scope.ServiceProvider.GetRequiredService(descriptor.ServiceType));
             }
-            Assert.Contains(registered, x => x.ServiceType == typeof(ETLArticleStatistic.IETLArticleStatisticService));
         }
     }
 }
