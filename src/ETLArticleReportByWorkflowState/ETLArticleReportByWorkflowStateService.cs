@@ -178,7 +178,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             string folderName = "DocxTemplate";
             string templateFile = Path.Combine(wwwRootPath, folderName, "ExportArticlesReport.docx");
             string vituralFile = Path.Combine(wwwRootPath, folderName, "Virtual_ExportArticlesReport.docx");
-
+            try
+            {
                 ETLArticleReportByWorkflowStateQueryModel queryModelDuplicate = AutoMapperUtils.AutoMap<ETLArticleReportByWorkflowStateQueryModel, ETLArticleReportByWorkflowStateQueryModel>(queryModel);
                 List<ETLArticleReportByWorkflowState> articlesReport = new List<ETLArticleReportByWorkflowState>();
                // SaveAsync gets the caller's queryModel itself, and that same object decides the
@@ -252,16 +253,16 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     }
                     else
                     {
-                        // With no selection all eight headers are appended, in this fixed order.
+                        // With no selection all eight headers are appended, in the order of the
+                        // body cells 3 to 10.
                         table.Rows[0].AddCell().AddParagraph().AppendText("Đã xuất bản");
-                        table.Rows[0].AddCell().AddParagraph().AppendText("Đang soạn thảo");
-                        table.Rows[0].AddCell().AddParagraph().AppendText("Chờ BTV biên tập");
-                        table.Rows[0].AddCell().AddParagraph().AppendText("Chờ TPP TKTS duyệt");
                         table.Rows[0].AddCell().AddParagraph().AppendText("Bị gỡ xuất bản");
                         table.Rows[0].AddCell().AddParagraph().AppendText("Bị Trả lại");
-                        
                         table.Rows[0].AddCell().AddParagraph().AppendText("Chờ PTBT, TBT duyệt");
+                        table.Rows[0].AddCell().AddParagraph().AppendText("Chờ TPP TKTS duyệt");
+                        table.Rows[0].AddCell().AddParagraph().AppendText("Chờ BTV biên tập");
                         table.Rows[0].AddCell().AddParagraph().AppendText("Chờ phân công biên tập");
+                        table.Rows[0].AddCell().AddParagraph().AppendText("Đang soạn thảo");
 
                     }
 
@@ -397,6 +398,12 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     memoryStream.Position = 0;
                     return memoryStream;
                 }
+            }
+            catch (Exception ex)
+            {
+                // Rethrown as in the Excel exports.
+                throw new Exception(ex.Message, ex);
+            }
         }
         /// <summary>
         /// Writes one sheet row per category starting at row 2, and writes the header texts into
