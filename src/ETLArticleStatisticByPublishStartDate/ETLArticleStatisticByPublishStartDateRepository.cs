@@ -145,9 +145,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
             foreach (var article in listArticles)
             {
                 // A null main category becomes Guid.Empty, a null storyline type becomes an empty
-                // string (otherwise its ToString text), and null page views become 0. The title
-                // passes through NewsHelper.StripHtml. PublishStartDate must have a value on each
-                // article, or .Value throws.
+                // string (otherwise its ToString text), and null or 0 page views are looked up by
+                // the article's link. The title passes through NewsHelper.StripHtml.
+                // PublishStartDate must have a value on each article, or .Value throws.
                 datas.Add(new ETLArticleStatisticByPublishStartDate()
                 {
                     Id = article.Id,
@@ -158,7 +158,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
                     StorylineType = article.StorylineType is null ? string.Empty : article.StorylineType.Value.ToString(),
                     StorylineName = article.StorylineTypeName,
                     Authors = article.Authors,
-                    PageViews = article?.PageViews ?? 0,
+                    PageViews = article.PageViews == null || article.PageViews == 0 ? (await _articleExtendRepository.GetArticlePageViewUrl(applicationId,article.SeoUri)).PageView : article.PageViews,
                     PublishStartDate = article.PublishStartDate.Value,
                     WorkflowState = article.WorkflowState
                 });

@@ -10,7 +10,7 @@ namespace GALREVAN.NewsMng.ExtendEntities.ETLArticleStatisticcsEntity
         public DateTime PublishStartDateFrom { get; set; }
         public DateTime PublishStartDateTo { get; set; }
         public Guid CategoryId { get; set; }
-        public string CategoryName { get; set; }
+        public string? CategoryName { get; set; }
         public int TotalAmount { get; set; }
         public int DaXuatBan { get; set; }
         public int DangSoanThao { get; set; }

@@ -9,9 +9,9 @@ namespace GALREVAN.NewsMng.ExtendEntities.ETLArticleStatisticcsEntity
         public Guid ApplicationId { get; set; }
         public int Month { get; set; }
         public int Year { get; set; }
-        public string ArticleType { get; set; }
+        public string? ArticleType { get; set; }
         public Guid CategoryId { get; set; }
-        public string CategoryName { get; set; }
+        public string? CategoryName { get; set; }
         public int DaxuatBan { get; set; }
         public int BiTraLai { get; set; }
         public int DangSoanThao { get; set; }
