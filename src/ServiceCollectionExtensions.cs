@@ -14,6 +14,7 @@ using Microsoft.Extensions.Hosting;
 using GALREVAN.NewsMng.Business;
 using GALREVAN.NewsMng.ExtendBusiness.ArticleExtend;
 using GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState;
+using GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic;
 using GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate;
 using GALREVAN.NewsMng.ExtendDb;
 
@@ -37,6 +38,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness
             services.AddScoped<IETLArticleStatisticByPublishStartDateRepository, ETLArticleStatisticByPublishStartDateRepository>();
             services.AddScoped<IETLArticleStatisticByPublishStartDateService, ETLArticleStatisticByPublishStartDateService>();
             services.AddScoped<IArticleExtendRepository, ArticleExtendRepository>();
+            services.AddScoped<IETLArticleStatisticService, ETLArticleStatisticService>();
+            services.AddScoped<IETLArticleStatisticRepository, ETLArticleStatisticRepository>();
 
             return services;
 

@@ -132,12 +132,12 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
         }
 
         /// <summary>
-        /// The date range is accepted but not put into the query model, so the listing is not
-        /// limited to the month.
+        /// Lists the articles published from fromdate to toDate.
         /// </summary>
         private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicatinId, ArticleQueryModel queryModel, DateTime fromdate, DateTime toDate)
         {
-
+            queryModel.PublishDateFrom = fromdate;
+            queryModel.PublishDateTo = toDate;
             queryModel.CurrentPage = 1;
             List<ArticleResponseModel> result = new List<ArticleResponseModel>();
             // Page is reset to 1 before the single ListAllAsync call, and its whole result is
