@@ -53,7 +53,7 @@ using (var scope = app.Services.CreateScope())
 }
 await app.StartAsync();
 
-using var requestScope = app.Services.CreateScope();
+var requestScope = app.Services.CreateScope();
 var statisticService = requestScope.ServiceProvider.GetRequiredService<IETLArticleStatisticByPublishStartDateService>();
 var reportService = requestScope.ServiceProvider.GetRequiredService<IETLArticleReportByWorkflowStateService>();
 var monthlyService = requestScope.ServiceProvider.GetRequiredService<IETLArticleStatisticService>();
@@ -105,6 +105,7 @@ await Write("ArticlesReport.docx", reportService.ExportDocxArticlesReport(applic
 await Write("ArticleStatistics.xlsx", reportService.ExportETLArticleStatisticByPublishStartDate(applicationId,
     new ETLArticleStatisticByPublishStartDateQueryModel { WorkflowStates = states }));
 
+requestScope.Dispose();
 await app.StopAsync();
 await app.DisposeAsync();
 return 0;
