@@ -102,15 +102,18 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
         [Fact]
         public async Task WordExportAppendsHeadersPerSelectionAndValuesUnderThem()
         {
+            _host.AddArticle(null, "Chờ TPP TKTS phân công biên tập", Day);
             var selected = Table(await Service.ExportDocxArticlesReport(TestHost.App, Query("Chờ TPP TKTS phân công biên tập", "Đang soạn thảo", "Chờ TPP PV duyệt")));
             Assert.Equal(new[] { "STT", "Chuyên mục", "Tổng số", "Đang soạn thảo", "Chờ phân công biên tập" }, selected[0]);
             Assert.Equal(new[] { "1", "Thể thao", "0", "0", "0" }, selected[1]);
             Assert.Equal(new[] { "2", "Văn hóa", "3", "1", "2" }, selected[2]);
+            Assert.Equal(new[] { "3", "", "1", "0", "1" }, selected[3]);
 
             var all = Table(await Service.ExportDocxArticlesReport(TestHost.App, Query()));
             Assert.Equal(FixedLayout, all[0].Skip(3));
             Assert.Equal(new[] { "1", "Thể thao", "6", "2", "1", "2", "2", "0", "0", "0", "0" }, all[1]);
             Assert.Equal(new[] { "2", "Văn hóa", "5", "0", "0", "0", "0", "1", "1", "2", "1" }, all[2]);
+            Assert.Equal(new[] { "3", "", "1", "0", "0", "0", "0", "0", "0", "1", "0" }, all[3]);
         }
 
         [Fact]

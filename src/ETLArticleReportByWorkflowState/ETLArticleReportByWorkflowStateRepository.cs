@@ -57,7 +57,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     PublishStartDateFrom = model.PublishStartDateFrom,
                     PublishStartDateTo = model.PublishStartDateTo,
                     CategoryId = category.Key,
-                    CategoryName = category.First().MainCategoryName,
+                    CategoryName = category.First().MainCategoryName ?? string.Empty,
                     TotalAmount = category.Count(),
                     DaXuatBan = Count("Đã xuất bản"),
                     DangSoanThao = Count("Đang soạn thảo"),
