@@ -146,6 +146,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
             first.Authors.Add(new ArticleAuthorModel { AuthorName = "Minh", AuthorPseudonym = "M." });
             first.SeoUri = "";
             _host.AddArticle(TestHost.Culture, "Đang soạn thảo", new DateTime(2026, 12, 6));
+            _host.AddArticle(TestHost.Culture, "Đang soạn thảo", new DateTime(2026, 12, 7)).Authors.Clear();
+            _host.AddArticle(TestHost.Sport, "Đã xuất bản", new DateTime(2026, 12, 8));
             await Service.SaveAsync(TestHost.App, December);
             using (var scope = _host.Scope())
             {
@@ -162,6 +164,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
             Assert.Equal(new[] { "1", "Article 1", "", "Thể thao", "Sự kiện", "Lan", "L.", "05/12/2026", "Đã xuất bản", "", "7" }, Row(3));
             Assert.Equal(new[] { "", "", "", "", "", "Minh", "M.", "", "", "", "" }, Row(4));
             Assert.Equal(new[] { "3", "Article 2", "", "Văn hóa", "Sự kiện", "Lan", "L.", "06/12/2026", "Đang soạn thảo", "", "0" }, Row(5));
+            Assert.Equal(new[] { "4", "Article 3", "", "Văn hóa", "Sự kiện", "", "", "07/12/2026", "Đang soạn thảo", "", "7" }, Row(6));
+            Assert.Equal(new[] { "5", "Article 4", "", "Thể thao", "Sự kiện", "Lan", "L.", "08/12/2026", "Đã xuất bản", "", "7" }, Row(7));
             Assert.Equal(XLDataType.Text, sheet.Cell("H3").DataType);
             Assert.False(File.Exists(Path.Combine(_host.WebRoot, "ExcelTemplate", "Virtual_ExportETLArticleStatisticByPublishStartDate.xlsx")));
         }

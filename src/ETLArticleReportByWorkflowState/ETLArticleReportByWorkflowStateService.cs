@@ -649,8 +649,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             }
         }
         /// <summary>
-        /// Writes the articles from row 3 down, one sheet row per author, and puts the
-        /// article-level columns on the first of those rows.
+        /// Writes the articles from row 3 down, one sheet row per author (at least one per article),
+        /// and puts the article-level columns on the first of those rows.
         /// </summary>
         private void BuildWorksheetETLArticleStatisticByPublishStartDate(ExcelFileHandler handler, List<ETLArticleStatisticByPublishStartDate> articleStatistics)
         {
@@ -689,6 +689,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     worksheet.Range[$"G{index}"].CellStyle = cellStyleLeft;
                     index++;
                 }
+                // An article without authors still takes its own row.
+                index = Math.Max(index, indexLine + 1);
                 
                 // The publish date is written as dd/MM/yyyy text, not as a date value, so the
                 // sheet treats it as a string.
