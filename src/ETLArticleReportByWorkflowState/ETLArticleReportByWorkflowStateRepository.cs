@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using GALREVAN.NewsMng.Business;
 using GALREVAN.NewsMng.Business.Models;
+using GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic;
 using GALREVAN.NewsMng.ExtendBusiness.Models;
 using GALREVAN.NewsMng.ExtendDb;
 
@@ -29,7 +30,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
         }
 
         /// <summary>
-        /// The counts follow ETLArticleStatisticService.GenerateStatistic: the three return states
+        /// The counts follow ETLArticleStatisticService.GenerateStatistic: its three return states
         /// are summed into BiTraLai, and withdrawal is read from WorkflowStatus.
         /// </summary>
         public async Task<List<ETLArticleReportByWorkflowState>> SaveAsync(Guid applicationId, ETLArticleReportByWorkflowStateQueryModel model)
@@ -41,13 +42,6 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 MainCategoryId = model.CategoryId,
                 Type = model.Type,
             });
-            var biTraLaiStates = new List<string>
-            {
-                "Bị TPP TKTS trả lại cho PV,CTV",
-                "Bị TPP TKTS trả lại cho TPPV",
-                "Bị PTBT,TBT trả lại"
-            };
-
             var reports = articles.GroupBy(x => x.MainCategoryId ?? Guid.Empty).Select(category =>
             {
                 int Count(string state) => category.Count(x => x.WorkflowState == state);
@@ -64,7 +58,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     ChoBTVbienTap = Count("Chờ BTV biên tập"),
                     ChoTPPTKTSduyet = Count("Chờ TPP TKTS duyệt"),
                     BiGoXuatBan = category.Count(x => x.WorkflowStatus == "Bị gỡ xuất bản"),
-                    BiTraLai = category.Count(x => biTraLaiStates.Contains(x.WorkflowState)),
+                    BiTraLai = category.Count(x => ETLArticleStatisticService.BiTraLaiStates.Contains(x.WorkflowState)),
                     ChoTBTduyet = Count("Chờ TBT duyệt"),
                     ChoPTBTduyet = Count("Chờ PTBT duyệt"),
                     ChoTPPPVduyet = Count("Chờ TPP PV duyệt"),

@@ -16,6 +16,14 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
     /// </summary>
     public class ETLArticleStatisticService : IETLArticleStatisticService
     {
+        // All three return states are summed into the single BiTraLai count.
+        internal static readonly List<string> BiTraLaiStates = new List<string>
+        {
+            "Bị TPP TKTS trả lại cho PV,CTV",
+            "Bị TPP TKTS trả lại cho TPPV",
+            "Bị PTBT,TBT trả lại"
+        };
+
         private readonly IETLArticleStatisticRepository _etlArticleStatisticRepository;
         private readonly IArticleService _articleService;
         private readonly ICategoryService _categoryService;
@@ -87,19 +95,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
                 MainCategoryId = model.CaTegoryId,
             };
 
-            // All three return states are summed into the single BiTraLai count.
-            var biTraLaiStates = new List<string>
-            {
-                "Bị TPP TKTS trả lại cho PV,CTV",
-                "Bị TPP TKTS trả lại cho TPPV",
-                "Bị PTBT,TBT trả lại"
-            };
-
             var listAllArticle = await GetAllArticle(applicationId, queryModel, fromDate, toDate);
             // These counts compare the workflow state text exactly, so any change to the state
             // wording makes the count zero.
             var daXuatBanCount = listAllArticle.Where(x => x.WorkflowState == "Đã xuất bản").Count();
-            var biTraLai = listAllArticle.Where(x => biTraLaiStates.Contains(x.WorkflowState)).Count();
+            var biTraLai = listAllArticle.Where(x => BiTraLaiStates.Contains(x.WorkflowState)).Count();
             var dangSoanThao = listAllArticle.Where(x => x.WorkflowState == "Đang soạn thảo").Count();
             var choTPPPVduyet = listAllArticle.Where(x => x.WorkflowState == "Chờ TPP PV duyệt").Count();
             var choTPPTKTSphanCongBienTap = listAllArticle.Where(x => x.WorkflowState == "Chờ TPP TKTS phân công biên tập").Count();
