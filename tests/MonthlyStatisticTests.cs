@@ -36,13 +36,20 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
         [Fact]
         public async Task SaveCountsTheMonthByStateAndReplacesItsRow()
         {
-            var sport = Assert.Single(await Service.SaveAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, CaTegoryId = TestHost.Sport, Type = "news" }));
+            var sportQuery = new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, CaTegoryId = TestHost.Sport, Type = "news" };
+            var sport = Assert.Single(await Service.SaveAsync(TestHost.App, sportQuery));
 
             Assert.Equal(("Thể thao", 2, 1, 2, 1, 0), (sport.CategoryName, sport.DaxuatBan, sport.BiGoXuatBan, sport.BiTraLai, sport.ChoTPPPVduyet, sport.DangSoanThao));
 
             var all = Assert.Single(await Service.SaveAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026 }));
             Assert.Equal(("All-category", 3), (all.CategoryName, all.DaxuatBan));
-            Assert.Equal(1, StoredRows());
+            await Service.SaveAsync(TestHost.App, sportQuery);
+            Assert.Equal(2, StoredRows());
+
+            // Another application's month is a row of its own.
+            await Service.SaveAsync(Guid.NewGuid(), sportQuery);
+            Assert.Equal(3, StoredRows());
+            Assert.Equal(2, (await Service.GetAsync(TestHost.App, sportQuery)).DaxuatBan);
         }
 
         [Fact]
@@ -63,9 +70,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
 
             var stored = await Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, CaTegoryId = TestHost.Culture, Type = "video" });
             Assert.Equal((TestHost.Culture, 1), (stored.CategoryId, stored.DaxuatBan));
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, Type = "news" }));
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, CaTegoryId = TestHost.Sport }));
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 11, Year = 2026 }));
+            Assert.Null(await Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, Type = "news" }));
+            Assert.Null(await Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 12, Year = 2026, CaTegoryId = TestHost.Sport }));
+            Assert.Null(await Service.GetAsync(TestHost.App, new ETLArticleStatisticcsQueryModel { Month = 11, Year = 2026 }));
         }
 
         [Fact]

@@ -22,12 +22,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
         }
 
         /// <summary>
-        /// Throws when no stored row matches the filter, because FirstAsync is used rather than
-        /// FirstOrDefaultAsync.
+        /// Returns null when no stored row matches the filter, such as a month not computed yet.
         /// </summary>
         public async Task<ETLArticleStatisticcs> GetAsync(Guid applicationId, ETLArticleStatisticcsQueryModel queryModel)
         {
-            return await BuildQuery(applicationId, queryModel).FirstAsync();
+            return await BuildQuery(applicationId, queryModel).FirstOrDefaultAsync();
         }
 
         /// <summary>
@@ -40,9 +39,10 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
             {
                 try
                 {
-                    // The match uses only Month and Year, so a row for another application,
-                    // category or type in that month is also removed.
-                    var check = await _dataContext.ETLArticleStatisticcs.FirstOrDefaultAsync(x => x.Month == item.Month && x.Year == item.Year);
+                    // Only the row of the same application, month, year, category and type is
+                    // replaced; the rows of other applications, categories or types stay.
+                    var check = await _dataContext.ETLArticleStatisticcs.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Month == item.Month && x.Year == item.Year
+                        && x.CategoryId == item.CategoryId && x.ArticleType == item.ArticleType);
                     if (check != null)
                     {
                         _dataContext.ETLArticleStatisticcs.Remove(check);

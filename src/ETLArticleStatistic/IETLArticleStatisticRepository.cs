@@ -12,7 +12,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
     public interface IETLArticleStatisticRepository
     {
         /// <summary>
-        /// Replaces any stored row for each item's month and year, then returns the same list.
+        /// Replaces any stored row for each item's application, month, year, category and type,
+        /// then returns the same list.
         /// </summary>
         Task<List<ETLArticleStatisticcs>> SaveAsync(Guid applicationId, List<ETLArticleStatisticcs> eTLArticleStatisticcs);
         Task<ETLArticleStatisticcs> GetAsync(Guid applicationId, ETLArticleStatisticcsQueryModel queryModel);
