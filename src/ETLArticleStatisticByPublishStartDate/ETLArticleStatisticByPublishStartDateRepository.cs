@@ -123,7 +123,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
             listArticles.AddRange(articles.Content.ToList());
 
             // For example, if TotalPages is 3, pages 2 and 3 are then requested with the same date
-            // range and page size.
+            // range, page size and source.
             if (articles.TotalPages >= 2)
             {
                 for (int i = 2; i <= articles.TotalPages; i++)
@@ -133,7 +133,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
                         PageSize = 9999,
                         CurrentPage = i,
                         PublishDateFrom = model.PublishStartDateFrom,
-                        PublishDateTo = model.PublishStartDateTo
+                        PublishDateTo = model.PublishStartDateTo,
+                        UseSearchEngine = true
                     });
 
                     listArticles.AddRange(results.Content);
