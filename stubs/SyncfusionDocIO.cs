@@ -18,13 +18,11 @@ namespace Syncfusion.DocIO.DLS
 {
     public class WordDocument : IDisposable
     {
-        private readonly Stream _source;
         private readonly WordprocessingDocument _document;
 
-        /// <summary>Loads a copy of the stream's document; the stream is closed with this document.</summary>
+        /// <summary>Loads a copy of the stream's document; the stream stays its caller's.</summary>
         public WordDocument(Stream stream, FormatType formatType)
         {
-            _source = stream;
             var copy = new MemoryStream();
             stream.CopyTo(copy);
             _document = WordprocessingDocument.Open(copy, true);
@@ -43,11 +41,7 @@ namespace Syncfusion.DocIO.DLS
             }
         }
 
-        public void Dispose()
-        {
-            _document.Dispose();
-            _source?.Dispose();
-        }
+        public void Dispose() => _document.Dispose();
     }
 
     public class WSection

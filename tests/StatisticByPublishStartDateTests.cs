@@ -152,10 +152,14 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
             using (var scope = _host.Scope())
             {
                 var db = scope.ServiceProvider.GetRequiredService<NewsMngExtendDbContext>();
-                (await db.ETLArticleStatisticByPublishStartDates.SingleAsync(x => x.Name == "Article 2")).PageViews = null;
+                var stored = await db.ETLArticleStatisticByPublishStartDates.SingleAsync(x => x.Name == "Article 2");
+                (stored.PageViews, stored.PublishStartDate) = (null, null);
                 await db.SaveChangesAsync();
             }
 
+            // Another export's working copy, in use while this one runs.
+            var other = Path.Combine(_host.WebRoot, "ExcelTemplate", "Virtual_ExportETLArticleStatisticByPublishStartDate.xlsx");
+            File.WriteAllText(other, "in use");
             using var workbook = new XLWorkbook(await _host.Get<IETLArticleReportByWorkflowStateService>()
                 .ExportETLArticleStatisticByPublishStartDate(TestHost.App, new ETLArticleStatisticByPublishStartDateQueryModel()));
 
@@ -163,11 +167,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
             string[] Row(int row) => Enumerable.Range(1, 11).Select(column => sheet.Cell(row, column).GetFormattedString()).ToArray();
             Assert.Equal(new[] { "1", "Article 1", "", "Thể thao", "Sự kiện", "Lan", "L.", "05/12/2026", "Đã xuất bản", "", "7" }, Row(3));
             Assert.Equal(new[] { "", "", "", "", "", "Minh", "M.", "", "", "", "" }, Row(4));
-            Assert.Equal(new[] { "3", "Article 2", "", "Văn hóa", "Sự kiện", "Lan", "L.", "06/12/2026", "Đang soạn thảo", "", "0" }, Row(5));
-            Assert.Equal(new[] { "4", "Article 3", "", "Văn hóa", "Sự kiện", "", "", "07/12/2026", "Đang soạn thảo", "", "7" }, Row(6));
-            Assert.Equal(new[] { "5", "Article 4", "", "Thể thao", "Sự kiện", "Lan", "L.", "08/12/2026", "Đã xuất bản", "", "7" }, Row(7));
+            Assert.Equal(new[] { "2", "Article 2", "", "Văn hóa", "Sự kiện", "Lan", "L.", "", "Đang soạn thảo", "", "0" }, Row(5));
+            Assert.Equal(new[] { "3", "Article 3", "", "Văn hóa", "Sự kiện", "", "", "07/12/2026", "Đang soạn thảo", "", "7" }, Row(6));
+            Assert.Equal(new[] { "4", "Article 4", "", "Thể thao", "Sự kiện", "Lan", "L.", "08/12/2026", "Đã xuất bản", "", "7" }, Row(7));
             Assert.Equal(XLDataType.Text, sheet.Cell("H3").DataType);
-            Assert.False(File.Exists(Path.Combine(_host.WebRoot, "ExcelTemplate", "Virtual_ExportETLArticleStatisticByPublishStartDate.xlsx")));
+            Assert.Equal(new[] { other }, Directory.GetFiles(Path.Combine(_host.WebRoot, "ExcelTemplate"), "Virtual_*"));
         }
 
         [Fact]

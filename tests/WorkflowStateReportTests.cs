@@ -80,6 +80,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
         [Fact]
         public async Task ExcelExportShowsTheSelectedColumnsInFixedOrderOrTheFixedLayout()
         {
+            // Another export's working copy, in use while these run.
+            var other = Path.Combine(_host.WebRoot, "ExcelTemplate", "Virtual_ExportArticlesReport.xlsx");
+            File.WriteAllText(other, "in use");
             // The three-way return column and the TPP PV pair lack a state, so they stay out.
             using (var selected = new XLWorkbook(await Service.ExportExcelArticlesReport(TestHost.App, Query("Chờ PTBT duyệt", "Đã xuất bản", "Chờ TBT duyệt",
                 "Bị TPP TKTS trả lại cho PV,CTV", "Bị TPP TKTS trả lại cho TPPV", "Chờ TPP PV duyệt"))))
@@ -96,7 +99,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
                 Assert.Equal(new[] { "1", "Thể thao", "6", "2", "1", "2", "2", "0", "0", "0", "0" }, Row(sheet, 2, 11));
                 Assert.Equal(new[] { "2", "Văn hóa", "5", "0", "0", "0", "0", "1", "1", "2", "1" }, Row(sheet, 3, 11));
             }
-            Assert.False(File.Exists(Path.Combine(_host.WebRoot, "ExcelTemplate", "Virtual_ExportArticlesReport.xlsx")));
+            Assert.Equal(new[] { other }, Directory.GetFiles(Path.Combine(_host.WebRoot, "ExcelTemplate"), "Virtual_*"));
         }
 
         [Fact]
@@ -127,7 +130,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.Tests
 
             Assert.Equal(excel.InnerException.Message, excel.Message);
             Assert.IsType<FileNotFoundException>(word.InnerException);
-            Assert.False(File.Exists(Path.Combine(_host.WebRoot, "ExcelTemplate", "Virtual_ExportArticlesReport.xlsx")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(_host.WebRoot, "ExcelTemplate"), "Virtual_*"));
         }
 
         private static IEnumerable<string> Row(IXLWorksheet sheet, int row, int columns) =>

@@ -99,10 +99,10 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             var webRootPath = _environment.WebRootPath;
             var templateFolder = "ExcelTemplate";
 
-            // The template is never opened directly. A working copy is written next to it, filled,
-            // streamed out, and removed in the finally block.
+            // The template is never opened directly. A working copy of this export's own is written
+            // next to it, filled, streamed out, and removed in the finally block.
             var templateFile = Path.Combine(webRootPath, templateFolder, "ExportArticlesReport.xlsx");
-            var vituralFile = Path.Combine(webRootPath, templateFolder, "Virtual_ExportArticlesReport.xlsx");
+            var vituralFile = Path.Combine(webRootPath, templateFolder, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
             
             ExcelFileHandler handler = null;
 
@@ -159,9 +159,10 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 articleReport = await SaveAsync(applicationId, queryModel);
                 // The loaded template is cloned and only the clone is filled. The skeleton
                 // document is left unchanged.
-                using (WordDocument wordDocSkeleton = new WordDocument(new FileStream(templateFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite), FormatType.Docx))
+                using (FileStream templateStream = new FileStream(templateFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                using (WordDocument wordDocSkeleton = new WordDocument(templateStream, FormatType.Docx))
                 {
-                    WordDocument wordDoc = wordDocSkeleton.Clone();
+                    using WordDocument wordDoc = wordDocSkeleton.Clone();
 
                     IWTable table = wordDoc.Sections[0].Tables[0];
 
@@ -600,7 +601,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             var templateFolder = "ExcelTemplate";
 
             var templateFile = Path.Combine(webRootPath, templateFolder, "ExportETLArticleStatisticByPublishStartDate.xlsx");
-            var vituralFile = Path.Combine(webRootPath, templateFolder, "Virtual_ExportETLArticleStatisticByPublishStartDate.xlsx");
+            var vituralFile = Path.Combine(webRootPath, templateFolder, $"Virtual_{Guid.NewGuid()}_ExportETLArticleStatisticByPublishStartDate.xlsx");
 
             ExcelFileHandler handler = null;
 
@@ -638,7 +639,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
 
         /// <summary>
         /// Data starts at row 3 beneath a two-row template header. Each article takes one row per
-        /// author.
+        /// author, and at least one.
         /// </summary>
         private void BuildWorksheetETLArticleStatisticByPublishStartDate(ExcelFileHandler handler,
             List<ETLArticleStatisticByPublishStartDate> articleStatistics)
@@ -648,11 +649,12 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             var styleRight = handler.CreateStyleTableRowRight();
             var styleLeft = handler.CreateStyleTableRowLeft();
             int currentRow = 3;
+            int num = 1;
             foreach (var item in articleStatistics)
             {
-                // The number comes from the row position, not from a running article count. An
-                // article with two authors fills rows 3 and 4, so the next article is numbered 3.
-                worksheet.Range[$"A{currentRow}"].Number = (currentRow - 2);
+                // The number is a running article count. An article with two authors fills rows 3
+                // and 4, and the next article is numbered 2.
+                worksheet.Range[$"A{currentRow}"].Number = num++;
                 worksheet.Range[$"A{currentRow}"].CellStyle = styleCenter;
 
                 worksheet.Range[$"B{currentRow}"].Text = item.Name;
@@ -680,9 +682,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
 
                     currentRow++;
                 }
+                // An article without authors still takes its own row.
+                currentRow = Math.Max(currentRow, currentRowTmp + 1);
 
                 // The date is formatted day first, for example 05/03/2024.
-                worksheet.Range[$"H{currentRowTmp}"].Text = item?.PublishStartDate.Value.ToString("dd/MM/yyyy") ?? string.Empty;
+                worksheet.Range[$"H{currentRowTmp}"].Text = item?.PublishStartDate?.ToString("dd/MM/yyyy") ?? string.Empty;
                 worksheet.Range[$"H{currentRowTmp}"].CellStyle = styleRight;
 
                 worksheet.Range[$"I{currentRowTmp}"].Text = item.WorkflowState;

@@ -125,10 +125,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             string wwwRootPath = _environment.WebRootPath;
             string folderName = "ExcelTemplate";
             string templateFile = Path.Combine(wwwRootPath, folderName, "ExportArticlesReport.xlsx");
-            // The working copy sits beside the template under a fixed name. File.Copy without
-            // overwrite throws if that file already exists, so the delete in finally is what lets
-            // the next export copy again.
-            string vituralFile = Path.Combine(wwwRootPath, folderName, "Virtual_ExportArticlesReport.xlsx");
+            // The working copy sits beside the template under a name of its own, so exports that
+            // run at the same time neither collide on it nor delete each other's copy.
+            string vituralFile = Path.Combine(wwwRootPath, folderName, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
             ExcelFileHandler? handler = null;
             try
             {
@@ -185,12 +184,13 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                // SaveAsync gets the caller's queryModel itself, and that same object decides the
                // columns below.
                articlesReport = await this.SaveAsync(applicationId, queryModel);
-                // The template is loaded as Docx; the using block disposes the loaded document
-                // when the method returns.
-                using (WordDocument document = new WordDocument(new FileStream(templateFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite), FormatType.Docx))
+                // The template is loaded as Docx; the using blocks dispose the template stream, the
+                // loaded document and its clone when the method returns.
+                using (FileStream templateStream = new FileStream(templateFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                using (WordDocument document = new WordDocument(templateStream, FormatType.Docx))
                 {
                     // All edits go to the clone, which is the document that gets saved.
-                    var mergeDoc = document.Clone();
+                    using var mergeDoc = document.Clone();
 
                     // State columns are appended to the right of the cells the template's header
                     // row already has. The body code below writes the row number, category and
@@ -612,9 +612,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             string wwwRootPath = _environment.WebRootPath;
             string folderName = "ExcelTemplate";
             string templateFile = Path.Combine(wwwRootPath, folderName, "ExportETLArticleStatisticByPublishStartDate.xlsx");
-            // Fixed working-copy name beside the template; as in the other Excel export, File.Copy
-            // throws if this file is already present.
-            string vituralFile = Path.Combine(wwwRootPath, folderName, "Virtual_ExportETLArticleStatisticByPublishStartDate.xlsx");
+            // A working copy of its own beside the template, as in the other Excel export.
+            string vituralFile = Path.Combine(wwwRootPath, folderName, $"Virtual_{Guid.NewGuid()}_ExportETLArticleStatisticByPublishStartDate.xlsx");
             ExcelFileHandler? handler = null;
             try
             {
@@ -661,11 +660,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             
             // Rows 1 and 2 are left as the template has them.
             int index = 3;
+            int number = 1;
             foreach (var data in articleStatistics)
             {
-                // Column A holds index - 2, the sheet row minus two, so the first article written
-                // is numbered 1.
-                worksheet.Range[$"A{index}"].Number = index - 2;
+                // Column A numbers the articles from 1, whatever rows their authors take.
+                worksheet.Range[$"A{index}"].Number = number++;
                 worksheet.Range[$"A{index}"].CellStyle = cellStyleCenter;
 
                 worksheet.Range[$"B{index}"].Text = data.Name;
@@ -694,7 +693,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 
                 // The publish date is written as dd/MM/yyyy text, not as a date value, so the
                 // sheet treats it as a string.
-                worksheet.Range[$"H{indexLine}"].Text = data?.PublishStartDate.Value.ToString("dd/MM/yyyy") ?? string.Empty;
+                worksheet.Range[$"H{indexLine}"].Text = data?.PublishStartDate?.ToString("dd/MM/yyyy") ?? string.Empty;
                 worksheet.Range[$"H{indexLine}"].CellStyle = cellStyleRight;
 
                 worksheet.Range[$"I{indexLine}"].Text = data.WorkflowState;

@@ -65,7 +65,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
             string webRootPath = _environment.WebRootPath;
             string folder = "ExcelTemplate";
             string pathTemplate = Path.Combine(webRootPath, folder, "ExportArticlesReport.xlsx");
-            string newPath = Path.Combine(webRootPath, folder, "Virtual_ExportArticlesReport.xlsx");
+            string newPath = Path.Combine(webRootPath, folder, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
             ExcelFileHandler handler = null;
             try
             {
@@ -102,9 +102,10 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
             queryModels = queryModel.AutoMap<ETLArticleReportByWorkflowStateQueryModel, ETLArticleReportByWorkflowStateQueryModel>();
             var res = new List<ETLArticleReportByWorkflowState>();
             res = await SaveAsync(applicationId, queryModel);
-            using (WordDocument templateDocument = new WordDocument(new FileStream(pathTemplate, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite), Syncfusion.DocIO.FormatType.Docx))
+            using (var templateStream = new FileStream(pathTemplate, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+            using (WordDocument templateDocument = new WordDocument(templateStream, Syncfusion.DocIO.FormatType.Docx))
             {
-                var cloneDoc = templateDocument.Clone();
+                using var cloneDoc = templateDocument.Clone();
                 var dataTable = ((IWSection)cloneDoc.Sections[0]).Tables[0];
                 var stt = 1;
                 IWTableRow headerRow = dataTable.Rows[0];
