@@ -88,13 +88,13 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
     /// CurrentPage on the caller's queryModel, so the caller sees those values changed afterwards,
     /// and matches past the first 999 are not returned.
     /// </summary>
-    private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicatinId,ArticleQueryModel queryModel, DateTime fromdate, DateTime toDate)
+    private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicationId,ArticleQueryModel queryModel, DateTime fromDate, DateTime toDate)
 
         {
             queryModel.PageSize = 999;
             queryModel.CurrentPage = 1;
             List<ArticleResponseModel> result = new List<ArticleResponseModel>();
-            var listArticle = await _articleService.ListAllAsync(applicatinId,queryModel);
+            var listArticle = await _articleService.ListAllAsync(applicationId,queryModel);
             result.AddRange(listArticle);
             return result;
         }
@@ -127,26 +127,22 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             string templateFile = Path.Combine(wwwRootPath, folderName, "ExportArticlesReport.xlsx");
             // The working copy sits beside the template under a name of its own, so exports that
             // run at the same time neither collide on it nor delete each other's copy.
-            string vituralFile = Path.Combine(wwwRootPath, folderName, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
+            string virtualFile = Path.Combine(wwwRootPath, folderName, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
             ExcelFileHandler? handler = null;
             try
             {
-                ETLArticleReportByWorkflowStateQueryModel queryModel = new ETLArticleReportByWorkflowStateQueryModel();
-                // The mapped copy replaces the instance created just above. SaveAsync receives
-                // this copy, while BuildWorksheet reads WorkflowStates from the caller's model, so
-                // the column choice depends only on model.
-                queryModel = AutoMapperUtils.AutoMap<ETLArticleReportByWorkflowStateQueryModel, ETLArticleReportByWorkflowStateQueryModel>(model);
-                List<ETLArticleReportByWorkflowState> articlesReport = new List<ETLArticleReportByWorkflowState>();
-                    articlesReport = await this.SaveAsync(applicationId, queryModel);
+                // SaveAsync receives a mapped copy, while BuildWorksheet reads WorkflowStates from
+                // the caller's model, so the column choice depends only on model.
+                ETLArticleReportByWorkflowStateQueryModel queryModel = AutoMapperUtils.AutoMap<ETLArticleReportByWorkflowStateQueryModel, ETLArticleReportByWorkflowStateQueryModel>(model);
+                List<ETLArticleReportByWorkflowState> articlesReport = await this.SaveAsync(applicationId, queryModel);
                 // Filling a copy leaves the template file itself unchanged for later exports.
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 handler.GetWorksheet(0);
                 BuildWorksheet(handler, articlesReport, model);
 
-                // SaveMemoryStream is called synchronously; Task.FromResult only wraps its result.
-                return await Task.FromResult(handler.SaveMemoryStream());
+                return handler.SaveMemoryStream();
             }
             catch (Exception ex)
             {
@@ -161,7 +157,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 // disposed before the copy is deleted. If the copy step itself threw, handler is
                 // still null and only the delete runs.
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -176,14 +172,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             string wwwRootPath = _environment.WebRootPath;
             string folderName = "DocxTemplate";
             string templateFile = Path.Combine(wwwRootPath, folderName, "ExportArticlesReport.docx");
-            string vituralFile = Path.Combine(wwwRootPath, folderName, "Virtual_ExportArticlesReport.docx");
             try
             {
-                ETLArticleReportByWorkflowStateQueryModel queryModelDuplicate = AutoMapperUtils.AutoMap<ETLArticleReportByWorkflowStateQueryModel, ETLArticleReportByWorkflowStateQueryModel>(queryModel);
-                List<ETLArticleReportByWorkflowState> articlesReport = new List<ETLArticleReportByWorkflowState>();
-               // SaveAsync gets the caller's queryModel itself, and that same object decides the
-               // columns below.
-               articlesReport = await this.SaveAsync(applicationId, queryModel);
+                // SaveAsync gets the caller's queryModel itself, and that same object decides the
+                // columns below.
+                List<ETLArticleReportByWorkflowState> articlesReport = await this.SaveAsync(applicationId, queryModel);
                 // The template is loaded as Docx; the using blocks dispose the template stream, the
                 // loaded document and its clone when the method returns.
                 using (FileStream templateStream = new FileStream(templateFile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
@@ -200,52 +193,52 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     // branch below.
                     if (queryModel.WorkflowStates != null && queryModel.WorkflowStates.Any())
                     {
-                        var addresList = queryModel.WorkflowStates;
+                        var workflowStates = queryModel.WorkflowStates;
 
                        
                         // Each match appends one header cell. The order of these checks, not the
                         // order of WorkflowStates, fixes the column order, and the body loop below
                         // tests the same conditions in the same order so that values land under
                         // the right header.
-                        if (addresList.Contains("Đã xuất bản"))
+                        if (workflowStates.Contains("Đã xuất bản"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Đã xuất bản");
                         }
-                        if (addresList.Contains("Đang soạn thảo"))
+                        if (workflowStates.Contains("Đang soạn thảo"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Đang soạn thảo");
                         }
                        
-                        if (addresList.Contains("Chờ BTV biên tập"))
+                        if (workflowStates.Contains("Chờ BTV biên tập"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Chờ BTV biên tập");
                         }
-                        if (addresList.Contains("Chờ TPP TKTS duyệt"))
+                        if (workflowStates.Contains("Chờ TPP TKTS duyệt"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Chờ TPP TKTS duyệt");
                         }
-                        if (addresList.Contains("Bị gỡ xuất bản"))
+                        if (workflowStates.Contains("Bị gỡ xuất bản"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Bị gỡ xuất bản");
                         }
                         // "Bị Trả lại" appears only when all three listed return states are
                         // selected. With one or two of them selected, no column appears and their
                         // counts are not shown.
-                        if (addresList.Contains("Bị TPP TKTS trả lại cho PV,CTV")
-                            && addresList.Contains("Bị TPP TKTS trả lại cho TPPV")
-                            && addresList.Contains("Bị PTBT,TBT trả lại"))
+                        if (workflowStates.Contains("Bị TPP TKTS trả lại cho PV,CTV")
+                            && workflowStates.Contains("Bị TPP TKTS trả lại cho TPPV")
+                            && workflowStates.Contains("Bị PTBT,TBT trả lại"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Bị Trả lại");
                         }
                         
                         // Both states of this pair must be selected to get the combined column;
                         // selecting only "Chờ TBT duyệt" adds nothing.
-                        if (addresList.Contains("Chờ TBT duyệt") && addresList.Contains("Chờ PTBT duyệt"))
+                        if (workflowStates.Contains("Chờ TBT duyệt") && workflowStates.Contains("Chờ PTBT duyệt"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Chờ PTBT, TBT duyệt");
                         }
                         // Same pair rule: one combined column only when both states are selected.
-                        if (addresList.Contains("Chờ TPP PV duyệt") && addresList.Contains("Chờ TPP TKTS phân công biên tập"))
+                        if (workflowStates.Contains("Chờ TPP PV duyệt") && workflowStates.Contains("Chờ TPP TKTS phân công biên tập"))
                         {
                             table.Rows[0].AddCell().AddParagraph().AppendText("Chờ phân công biên tập");
                         }
@@ -300,45 +293,45 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                             // and 4 get 5 and 3, and cell 2 ends up showing 8 whatever TotalAmount
                             // was.
                             int total = 0;
-                            var addresList = queryModel.WorkflowStates;
-                            if (addresList.Contains("Đã xuất bản"))
+                            var workflowStates = queryModel.WorkflowStates;
+                            if (workflowStates.Contains("Đã xuất bản"))
                             {
                                 row.Cells[cellIndex].AddParagraph().AppendText(articleReport.DaXuatBan.ToString() ?? "0");
                                 row.Cells[cellIndex].Width = width;
                                 total += articleReport.DaXuatBan;
                                 cellIndex++;
                             }
-                            if (addresList.Contains("Đang soạn thảo"))
+                            if (workflowStates.Contains("Đang soạn thảo"))
                             {
                                 row.Cells[cellIndex].AddParagraph().AppendText(articleReport.DangSoanThao.ToString() ?? "0");
                                 row.Cells[cellIndex].Width = width;
                                 total += articleReport.DangSoanThao;
                                 cellIndex++;
                             }
-                            if (addresList.Contains("Chờ BTV biên tập"))
+                            if (workflowStates.Contains("Chờ BTV biên tập"))
                             {
                                 row.Cells[cellIndex].AddParagraph().AppendText(articleReport.ChoBTVbienTap.ToString() ?? "0");
                                 row.Cells[cellIndex].Width = width;
                                 total += articleReport.ChoBTVbienTap;
                                 cellIndex++;
                             }
-                            if (addresList.Contains("Chờ TPP TKTS duyệt"))
+                            if (workflowStates.Contains("Chờ TPP TKTS duyệt"))
                             {
                                 row.Cells[cellIndex].AddParagraph().AppendText(articleReport.ChoTPPTKTSduyet.ToString() ?? "0");
                                 row.Cells[cellIndex].Width = width;
                                 total += articleReport.ChoTPPTKTSduyet;
                                 cellIndex++;
                             }
-                            if (addresList.Contains("Bị gỡ xuất bản"))
+                            if (workflowStates.Contains("Bị gỡ xuất bản"))
                             {
                                 row.Cells[cellIndex].AddParagraph().AppendText(articleReport.BiGoXuatBan.ToString() ?? "0");
                                 row.Cells[cellIndex].Width = width;
                                 total += articleReport.BiGoXuatBan;
                                 cellIndex++;
                             }
-                            if (addresList.Contains("Bị TPP TKTS trả lại cho PV,CTV")
-                            && addresList.Contains("Bị TPP TKTS trả lại cho TPPV")
-                            && addresList.Contains("Bị PTBT,TBT trả lại"))
+                            if (workflowStates.Contains("Bị TPP TKTS trả lại cho PV,CTV")
+                            && workflowStates.Contains("Bị TPP TKTS trả lại cho TPPV")
+                            && workflowStates.Contains("Bị PTBT,TBT trả lại"))
                             {
                                 row.Cells[cellIndex].AddParagraph().AppendText(articleReport.BiTraLai.ToString() ?? "0");
                                 row.Cells[cellIndex].Width = width;
@@ -346,7 +339,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                                 cellIndex++;
                             }
                            
-                            if (addresList.Contains("Chờ TBT duyệt") && addresList.Contains("Chờ PTBT duyệt"))
+                            if (workflowStates.Contains("Chờ TBT duyệt") && workflowStates.Contains("Chờ PTBT duyệt"))
                             {
                                 // Combined column: ChoTBTduyet 2 and ChoPTBTduyet 4 show 6 in one
                                 // cell and add 6 to total.
@@ -355,7 +348,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                                 total += (totalChoTBTduyet + totalChoPTBTduyet);
                                 cellIndex++;
                             }
-                            if (addresList.Contains("Chờ TPP PV duyệt") && addresList.Contains("Chờ TPP TKTS phân công biên tập"))    
+                            if (workflowStates.Contains("Chờ TPP PV duyệt") && workflowStates.Contains("Chờ TPP TKTS phân công biên tập"))    
                             {
                                 // Combined column for the pair ChoTPPPVduyet and
                                 // ChoTPPTKTSphanCongBienTap, shown and counted as their sum.
@@ -447,8 +440,8 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 {
                     int total = 0;
                     char column = 'D';
-                    var addresList = queryModel.WorkflowStates;
-                    if (addresList.Contains("Đã xuất bản"))
+                    var workflowStates = queryModel.WorkflowStates;
+                    if (workflowStates.Contains("Đã xuất bản"))
                     {
                         // Header text is rewritten with the same value for every data row, so the
                         // final state of row 1 is the same as after the first row.
@@ -464,7 +457,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                         worksheet.Range[$"{nextColumn}{1}"].Text = "";
                         column++;
                     }
-                    if (addresList.Contains("Đang soạn thảo"))
+                    if (workflowStates.Contains("Đang soạn thảo"))
                     {
                         worksheet.Range[$"{column}{1}"].Text = "Đang soạn thảo";
                         worksheet.Range[$"{column}{index}"].Number = articlesReport[i].DangSoanThao;
@@ -474,7 +467,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                         worksheet.Range[$"{nextColumn}{1}"].Text = "";
                         column++;
                     }
-                    if (addresList.Contains("Chờ BTV biên tập"))
+                    if (workflowStates.Contains("Chờ BTV biên tập"))
                     {
                         worksheet.Range[$"{column}{1}"].Text = "Chờ BTV biên tập";
                         worksheet.Range[$"{column}{index}"].Number = articlesReport[i].ChoBTVbienTap;
@@ -484,7 +477,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                         worksheet.Range[$"{nextColumn}{1}"].Text = "";
                         column++;
                     }
-                    if (addresList.Contains("Chờ TPP TKTS duyệt"))
+                    if (workflowStates.Contains("Chờ TPP TKTS duyệt"))
                     {
                         worksheet.Range[$"{column}{1}"].Text = "Chờ TPP TKTS duyệt";
                         worksheet.Range[$"{column}{index}"].Number = articlesReport[i].ChoTPPTKTSduyet;
@@ -494,7 +487,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                         worksheet.Range[$"{nextColumn}{1}"].Text = "";
                         column++;
                     }
-                    if (addresList.Contains("Bị gỡ xuất bản"))
+                    if (workflowStates.Contains("Bị gỡ xuất bản"))
                     {
                         worksheet.Range[$"{column}{1}"].Text = "Bị gỡ xuất bản";
                         worksheet.Range[$"{column}{index}"].Number = articlesReport[i].BiGoXuatBan;
@@ -506,9 +499,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                     }
                     // Same all-three rule as the Word export: the returned column exists only when
                     // every return state is selected.
-                    if (addresList.Contains("Bị TPP TKTS trả lại cho PV,CTV")
-                     && addresList.Contains("Bị TPP TKTS trả lại cho TPPV")
-                     && addresList.Contains("Bị PTBT,TBT trả lại"))
+                    if (workflowStates.Contains("Bị TPP TKTS trả lại cho PV,CTV")
+                     && workflowStates.Contains("Bị TPP TKTS trả lại cho TPPV")
+                     && workflowStates.Contains("Bị PTBT,TBT trả lại"))
                     {
                         worksheet.Range[$"{column}{1}"].Text = "Bị Trả lại";
                         worksheet.Range[$"{column}{index}"].Number = articlesReport[i].BiTraLai;
@@ -521,7 +514,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                    
                      // Same pair rule: the column shows the sum of ChoTBTduyet and ChoPTBTduyet
                      // and adds it to total.
-                     if (addresList.Contains("Chờ TBT duyệt") && addresList.Contains("Chờ PTBT duyệt"))
+                     if (workflowStates.Contains("Chờ TBT duyệt") && workflowStates.Contains("Chờ PTBT duyệt"))
                      {
                         worksheet.Range[$"{column}{1}"].Text = "Chờ PTBT, TBT duyệt";
                         worksheet.Range[$"{column}{index}"].Number = totalChoTBTduyet + totalChoPTBTduyet;
@@ -533,7 +526,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                      }
                      // Shows ChoTPPPVduyet plus ChoTPPTKTSphanCongBienTap, only when both states
                      // are selected.
-                     if (addresList.Contains("Chờ TPP PV duyệt") && addresList.Contains("Chờ TPP TKTS phân công biên tập"))
+                     if (workflowStates.Contains("Chờ TPP PV duyệt") && workflowStates.Contains("Chờ TPP TKTS phân công biên tập"))
                      {
                         worksheet.Range[$"{column}{1}"].Text = "Chờ phân công biên tập";
                         worksheet.Range[$"{column}{index}"].Number = totalChoTPPPVduyet + totalChoTPPTKTSphanCongBienTap;
@@ -613,7 +606,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             string folderName = "ExcelTemplate";
             string templateFile = Path.Combine(wwwRootPath, folderName, "ExportETLArticleStatisticByPublishStartDate.xlsx");
             // A working copy of its own beside the template, as in the other Excel export.
-            string vituralFile = Path.Combine(wwwRootPath, folderName, $"Virtual_{Guid.NewGuid()}_ExportETLArticleStatisticByPublishStartDate.xlsx");
+            string virtualFile = Path.Combine(wwwRootPath, folderName, $"Virtual_{Guid.NewGuid()}_ExportETLArticleStatisticByPublishStartDate.xlsx");
             ExcelFileHandler? handler = null;
             try
             {
@@ -623,15 +616,15 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 queryModel.CurrentPage = 1;
                 var data = await _eTLArticleStatisticByPublishStartDateService.GetAllAsync(applicationId, queryModel);
 
-                File.Copy(templateFile, vituralFile);
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                File.Copy(templateFile, virtualFile);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 handler.GetWorksheet(0);
                 // Only the Content of the paged result is written; the list is materialised before
                 // it is passed on.
                 BuildWorksheetETLArticleStatisticByPublishStartDate(handler, data.Content.ToList());
 
-                return await Task.FromResult(handler.SaveMemoryStream());
+                return handler.SaveMemoryStream();
             }
             catch (Exception ex)
             {
@@ -644,7 +637,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 // The same cleanup order: dispose the handler first, then delete the working copy,
                 // on both success and failure.
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
         /// <summary>
