@@ -4,7 +4,6 @@ using GALREVAN.NewsMng.Business;
 using GALREVAN.NewsMng.Business.Models;
 using GALREVAN.NewsMng.ExtendBusiness.Models;
 using GALREVAN.NewsMng.ExtendDb;
-using System.Data.SqlClient;
 
 namespace GALREVAN.NewsMng.ExtendBusiness.ArticleExtend
 {
@@ -28,7 +27,6 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ArticleExtend
             var result = new UriPageView();
             // A null or empty link returns an empty result without querying the database.
             if (url == null || !url.Any()) return result;
-            var sqlConnection = new SqlConnection(_dbcontext.Database.GetConnectionString());
             var sql = "EXEC [dbo].[GetArticlePageViewUrl] @Urls = @Urls;";
             var rt = await _dbcontext.Database.GetDbConnection().QueryAsync<UriPageView>(sql, new { Urls = url });
             // Only the first row the procedure returns is used. With no rows, the empty result is
@@ -36,16 +34,16 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ArticleExtend
             return rt != null && rt.Any() ? rt.First() : result;
         }
 
-        public async Task<List<ArticleViewPage>> GetArticlePageView(Guid applicationId, List<ArticleBaseModel> articleI)
+        public async Task<List<ArticleViewPage>> GetArticlePageView(Guid applicationId, List<ArticleBaseModel> articles)
         {
             // Every article's link goes into a single batched lookup rather than one query per
             // article.
-            var slugStatic = await GetArticlePageViewUrl(applicationId, articleI.Select(x => x.SeoUri.ToString()).ToList());
+            var uriPageViews = await GetArticlePageViewUrl(applicationId, articles.Select(x => x.SeoUri.ToString()).ToList());
             // This is a left join, so every article appears in the output. An article with no
             // matching link gets a page view of 0. If a link comes back in several rows, that
             // article appears once per row.
-            return (from a in articleI
-                    join b in slugStatic on a.SeoUri equals b.Uri into temp
+            return (from a in articles
+                    join b in uriPageViews on a.SeoUri equals b.Uri into temp
                     from tempViewPage in temp.DefaultIfEmpty()
                     select new ArticleViewPage
                     {
@@ -63,7 +61,6 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ArticleExtend
             // The links are sent as one comma-joined string. For example, ["a","b"] becomes "a,b".
             // A link that itself contains a comma is split apart in that string.
             var urlString = string.Join(",", url);
-            var sqlConnection = new SqlConnection(_dbcontext.Database.GetConnectionString());
             var sql = "EXEC [dbo].[GetArticlePageViewUrl] @Urls = @Urls;";
             var rt = await _dbcontext.Database.GetDbConnection().QueryAsync<UriPageView>(sql, new { Urls = urlString });
             // The result is never null. No rows gives an empty list.

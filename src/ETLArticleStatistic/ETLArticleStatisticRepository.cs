@@ -52,11 +52,11 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
                     await _dataContext.SaveChangesAsync();
 
                 }
-                catch (Exception value)
+                catch (Exception ex)
                 {
                     // Only the message is kept; the original exception type and stack trace are
                     // lost.
-                    throw new ArgumentException($"{value.Message}");
+                    throw new ArgumentException($"{ex.Message}");
                 }
 
 

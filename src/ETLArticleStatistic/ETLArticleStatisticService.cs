@@ -132,17 +132,17 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
         }
 
         /// <summary>
-        /// Lists the articles published from fromdate to toDate.
+        /// Lists the articles published from fromDate to toDate.
         /// </summary>
-        private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicatinId, ArticleQueryModel queryModel, DateTime fromdate, DateTime toDate)
+        private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicationId, ArticleQueryModel queryModel, DateTime fromDate, DateTime toDate)
         {
-            queryModel.PublishDateFrom = fromdate;
+            queryModel.PublishDateFrom = fromDate;
             queryModel.PublishDateTo = toDate;
             queryModel.CurrentPage = 1;
             List<ArticleResponseModel> result = new List<ArticleResponseModel>();
             // Page is reset to 1 before the single ListAllAsync call, and its whole result is
             // returned.
-            var data = await _articleService.ListAllAsync(applicatinId, queryModel);
+            var data = await _articleService.ListAllAsync(applicationId, queryModel);
             result.AddRange(data);
             return result;
         }

@@ -84,7 +84,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
         {
             var datas = await SelectDataTaskStatistics(applicationId, model);
 
-            var articleids = datas.Select(x => x.Id).ToList();
+            var articleIds = datas.Select(x => x.Id).ToList();
 
             // The rows taken out are those of this application in the range, together with any row
             // whose Id matches an article fetched now. This keeps an article that moved into the
@@ -93,7 +93,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
                 x.ApplicationId == applicationId
                 && x.PublishStartDate >= model.PublishStartDateFrom &&
                  x.PublishStartDate <= model.PublishStartDateTo
-                || articleids.Contains(x.Id));
+                || articleIds.Contains(x.Id));
 
             _dbContext.ETLArticleStatisticByPublishStartDates.RemoveRange(statisticExisted);
             // Every new row is stamped with creation tracking for the internal system user and
@@ -303,8 +303,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
             // Every keyword block starts with " OR", so cutting off the first three characters
             // removes only the leading one. Two keywords thus give "[Name] ... @Keyword0 ... OR
             // [Uri] ... @Keyword0 ... OR [Name] ... @Keyword1 ... OR [Uri] ... @Keyword1 ...".
-            var rawString = where;
-            where = rawString[3..rawString.Length];
+            where = where[3..];
 
             return where;
         }
