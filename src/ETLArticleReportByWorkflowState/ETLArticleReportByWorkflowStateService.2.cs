@@ -64,12 +64,12 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
         /// Reads only the first page with a page size of 999, so any articles beyond the first 999
         /// are not returned.
         /// </summary>
-        private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicatinId, ArticleQueryModel queryModel, DateTime fromdate, DateTime toDate)
+        private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicationId, ArticleQueryModel queryModel, DateTime fromDate, DateTime toDate)
         {
             queryModel.PageSize = 999;
             queryModel.CurrentPage = 1;
             List<ArticleResponseModel> result = new List<ArticleResponseModel>();
-            var article1 = await _articleService.ListAllAsync(applicatinId, queryModel);
+            var article1 = await _articleService.ListAllAsync(applicationId, queryModel);
             result.AddRange(article1);
             return result;
         }
@@ -102,7 +102,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             // The template is never opened directly. A working copy of this export's own is written
             // next to it, filled, streamed out, and removed in the finally block.
             var templateFile = Path.Combine(webRootPath, templateFolder, "ExportArticlesReport.xlsx");
-            var vituralFile = Path.Combine(webRootPath, templateFolder, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
+            var virtualFile = Path.Combine(webRootPath, templateFolder, $"Virtual_{Guid.NewGuid()}_ExportArticlesReport.xlsx");
             
             ExcelFileHandler handler = null;
 
@@ -116,9 +116,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 var articleReport = new List<ETLArticleReportByWorkflowState>();
                 articleReport = await SaveAsync(applicationId, queryModel);
                 // File.Copy without the overwrite flag throws if the working copy already exists.
-                File.Copy(templateFile, vituralFile);
+                File.Copy(templateFile, virtualFile);
 
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var worksheet = handler.GetWorksheet(0);
                 BuildWorksheet(handler, articleReport, model);
@@ -134,7 +134,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                 handler?.Dispose();
                 // Runs even when building fails, so the working copy is removed on every path once
                 // it has been created.
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 
@@ -150,7 +150,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             var templateFolder = "DocxTemplate";
 
             var templateFile = Path.Combine(webRootPath, templateFolder, "ExportArticlesReport.docx");
-            var vituralFile = Path.Combine(webRootPath, templateFolder, "Virtual_ExportArticlesReport.docx");
+            var virtualFile = Path.Combine(webRootPath, templateFolder, "Virtual_ExportArticlesReport.docx");
 
             try
             {
@@ -601,7 +601,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             var templateFolder = "ExcelTemplate";
 
             var templateFile = Path.Combine(webRootPath, templateFolder, "ExportETLArticleStatisticByPublishStartDate.xlsx");
-            var vituralFile = Path.Combine(webRootPath, templateFolder, $"Virtual_{Guid.NewGuid()}_ExportETLArticleStatisticByPublishStartDate.xlsx");
+            var virtualFile = Path.Combine(webRootPath, templateFolder, $"Virtual_{Guid.NewGuid()}_ExportETLArticleStatisticByPublishStartDate.xlsx");
 
             ExcelFileHandler handler = null;
 
@@ -617,9 +617,9 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
                                             queryModel);
                 // Same working-copy pattern as the Excel report: a copy of the template is filled
                 // and deleted in finally.
-                File.Copy(templateFile, vituralFile);
+                File.Copy(templateFile, virtualFile);
 
-                handler = new ExcelFileHandler(vituralFile, FileMode.Open);
+                handler = new ExcelFileHandler(virtualFile, FileMode.Open);
                 handler.DefaultConfigureExcel();
                 var worksheet = handler.GetWorksheet(0);
                 BuildWorksheetETLArticleStatisticByPublishStartDate(handler, articlesReport.Content.ToList());
@@ -633,7 +633,7 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleReportByWorkflowState
             finally
             {
                 handler?.Dispose();
-                File.Delete(vituralFile);
+                File.Delete(virtualFile);
             }
         }
 

@@ -46,12 +46,12 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatistic
         {
             return await _eTLArticleReportRepository.SaveAsync(applicationId, queryModel);
         }
-        private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicatinId, ArticleQueryModel queryModel, DateTime fromdate, DateTime toDate)
+        private async Task<List<ArticleResponseModel>> GetAllArticle(Guid applicationId, ArticleQueryModel queryModel, DateTime fromDate, DateTime toDate)
         {
             queryModel.PageSize = 999;
             queryModel.CurrentPage = 1;
             var listArticles = new List<ArticleResponseModel>();
-            var resArticles = await this._articleService.ListAllAsync(applicatinId, queryModel);
+            var resArticles = await this._articleService.ListAllAsync(applicationId, queryModel);
             listArticles.AddRange(resArticles);
             return listArticles;
         }

@@ -62,12 +62,12 @@ namespace GALREVAN.NewsMng.ExtendBusiness.ETLArticleStatisticByPublishStartDate
         {
             var tasksEnumerable = await SelectDataTaskStatistics(applicationId, model);
 
-            List<Guid> articleids = tasksEnumerable.Select(x => x.Id).ToList();
+            List<Guid> articleIds = tasksEnumerable.Select(x => x.Id).ToList();
 
             // The Id match lets an article whose publish date moved out of the range still replace
             // its old row instead of producing a duplicate key.
             var oldtaskresult = _dbContext.ETLArticleStatisticByPublishStartDates.Where(x => (x.ApplicationId == applicationId &&
-                x.PublishStartDate >= model.PublishStartDateFrom && x.PublishStartDate <= model.PublishStartDateTo) || articleids.Contains(x.Id));
+                x.PublishStartDate >= model.PublishStartDateFrom && x.PublishStartDate <= model.PublishStartDateTo) || articleIds.Contains(x.Id));
             _dbContext.ETLArticleStatisticByPublishStartDates.RemoveRange(oldtaskresult);
 
             foreach (var item in tasksEnumerable)
